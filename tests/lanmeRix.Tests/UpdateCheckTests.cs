@@ -24,6 +24,18 @@ namespace lanmeRix.Tests
         }
 
         [Fact]
+        public void IsDueOnceADay()
+        {
+            DateTime now = new DateTime(2026, 12, 16, 12, 0, 0, DateTimeKind.Utc);
+
+            Assert.True(UpdateCheck.IsDue(null, now));
+            Assert.True(UpdateCheck.IsDue("yesterday", now));
+            Assert.False(UpdateCheck.IsDue(UpdateCheck.FormatTime(now.AddHours(-2)), now));
+            Assert.True(UpdateCheck.IsDue(UpdateCheck.FormatTime(now.AddDays(-1)), now));
+            Assert.True(UpdateCheck.IsDue(UpdateCheck.FormatTime(now.AddMinutes(5)), now));
+        }
+
+        [Fact]
         public async Task FetchTakesOnlyADirectSmallFeed()
         {
             int port = FreePort();
