@@ -104,9 +104,9 @@ namespace lanmeRix.Core
             string[] fields = Request("HELLO", null, out _);
             if (fields[0] != "OK")
                 return false;
-            // Features come from the third field, comma-separated. The second field is not used
-            // here.
-            Features = fields.Length > 2
+            // Features come from the third field, comma-separated; a missing or empty one means
+            // "check-id". The second field is not used here.
+            Features = fields.Length > 2 && fields[2].Length > 0
                 ? fields[2].Split(',')
                 : new[] { "check-id" };
             return true;
