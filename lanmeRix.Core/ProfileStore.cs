@@ -106,7 +106,7 @@ namespace lanmeRix.Core
             // from a newer version.
             if (profile == null || profile.SchemaVersion < 1)
                 throw new ProfileStoreException("The profile " + path + " is invalid.", null);
-            if (profile.SchemaVersion > 1)
+            if (profile.SchemaVersion > PlayerProfile.CurrentSchemaVersion)
                 throw new ProfileStoreException(
                     "The profile " + path + " was written by a newer bgIW5 version.", null);
             // The file must describe the player its directory is named after, so a profile copied
@@ -190,7 +190,7 @@ namespace lanmeRix.Core
                     id = PlayerId.Generate(rng ?? own);
                 } while (taken.Contains(id));
             }
-            PlayerProfile profile = NewProfile(id, nickname, "generated");
+            PlayerProfile profile = NewProfile(id, nickname, PlayerProfile.SourceGenerated);
             // An empty legacy id is stored as null, never as "".
             profile.LegacyGameId = string.IsNullOrEmpty(legacyGameId) ? null : legacyGameId;
             Save(profile);
@@ -208,7 +208,7 @@ namespace lanmeRix.Core
             {
                 // The nickname is only used when creating. An existing profile keeps its own
                 // nickname.
-                profile = NewProfile(playerId, nickname, "manual");
+                profile = NewProfile(playerId, nickname, PlayerProfile.SourceManual);
                 Save(profile);
             }
             // The pointer is written only once the profile file exists.

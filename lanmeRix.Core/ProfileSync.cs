@@ -97,13 +97,13 @@ namespace lanmeRix.Core
                             + (reply.Length > 1 ? reply[1] : "error"));
                 }
 
-            string[] listed = connection.Request("LIST\t" + id, null, out byte[] body2);
+            string[] listed = connection.Request("LIST\t" + id, null, out byte[] listedBody);
             // LIST must answer FILES. Its body has one tab-separated line per file, with the path
             // first and the hash third.
             if (listed[0] != "FILES")
                 throw new SyncException("The host can't list the player files: "
                     + (listed.Length > 1 ? listed[1] : listed[0]));
-            string listing = Encoding.UTF8.GetString(body2 ?? new byte[0]);
+            string listing = Encoding.UTF8.GetString(listedBody ?? new byte[0]);
             foreach (string line in listing.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries))
             {
                 string[] entry = line.Split('\t');
@@ -150,7 +150,7 @@ namespace lanmeRix.Core
             {
                 // Only files directly inside data and public are pushed; subdirectories are not
                 // walked.
-                string[] folders = { "data", "public" };
+                string[] folders = { ProfileImport.DataFolder, ProfileImport.PublicFolder };
                 foreach (string folder in folders)
                 {
                     string directory = Path.Combine(profileDirectory, folder);

@@ -85,8 +85,8 @@ namespace lanmeRix
                 generatedSettings.Add(chip);
             }
 
-            // Mode rows are rounded up, so a partly filled last row still takes space. With 7
-            // modes, (7 + 2) / 3 = 3 rows, so rowsTop = 170 + 3 * 38 + 8 = 292.
+            // Mode rows are rounded up, so a partly filled last row still takes space. With 14
+            // modes, (14 + 2) / 3 = 5 rows, so rowsTop = 170 + 5 * 38 + 8 = 368.
             int rowsTop = 170 + (ServerCatalog.Modes.Count + 2) / 3 * 38 + 8;
             Controls.Add(Caption("Max players", Inset, rowsTop, 96));
             maxPlayersBox = new InputBox { Bounds = new Rectangle(Inset, rowsTop + 18, 84, 34),
@@ -141,8 +141,8 @@ namespace lanmeRix
                 };
                 chip.Click += (sender, e) =>
                 {
-                    ChipButton chip2 = (ChipButton)sender;
-                    chip2.Checked = !chip2.Checked;
+                    ChipButton clicked = (ChipButton)sender;
+                    clicked.Checked = !clicked.Checked;
                     // UpdateState refreshes the map count and DLC hint after each toggle.
                     UpdateState();
                 };
